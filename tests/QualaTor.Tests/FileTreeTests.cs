@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+using ZwBase;
+
+using QualaTor.File;
+
+namespace QualaTor.Tests
+{
+    /// <summary>
+    /// Job 8: the file tree and its nodes.
+    /// </summary>
+    public class FileTreeTests
+    {
+        /// <summary>
+        /// A file that only has a place in the tree.
+        /// </summary>
+        class TreeFile : FileBase
+        {
+            string m_path;
+            string m_name;
+
+            public TreeFile(string path, string name) : base(null) { m_path = path; m_name = name; }
+
+            public override string Name { get { return m_name; } }
+            public override string Path { get { return m_path; } set { m_path = value; } }
+            public override string Extension { get { return string.Empty; } }
+            public override string FullName { get { return m_name; } }
+            public override string NameWithExtension { get { return m_name; } }
+            public override string RelativePathWithName { get { return m_path + "/" + m_name; } }
+            public override bool Exists { get { return true; } }
+            public override DateTime LastModify { get; set; }
+            public override DateTime Creation { get { return DateTime.MinValue; } }
+            public override long Size { get { return 0; } }
+            protected override Stream SubOpenForRead() { return null; }
+            protected override Stream SubOpenForWrite() { return null; }
+            protected override IFile SubCreate() { return this; }
+            protected override bool SubDelete() { return true; }
+            protected override void SubClose() { }
+        }
+
+        static FileTree NewTree()
+        {
+            FileTree tree = new FileTree(new DirectoryNode(null, "root"));
+            tree.PathSeparator = '/';
+            return tree;
+        }
+
+        [Fact]
+        public void CreateFindRenameDeleteAndList()
+        {
+            FileTree tree = NewTree();
+            IFile deep = new TreeFile("a/b", "x.txt");
+            IFile top = new TreeFile("", "r.txt");
+
+            DirectoryNode b = tree.CreateDirectory("a/b");
+            Assert.Same(b, tree.CreateFile(deep).Parent);
+            tree.CreateFile(top);
+
+            Assert.Same(deep, tree.FindFile("A/B/X.TXT"));
+            Assert.Same(b, tree.FindDirectory("a/b"));
+            Assert.Equal(NodeType.File, tree.GetNodeType("a/b/x.txt"));
+            Assert.Equal(NodeType.Directory, tree.GetNodeType("a"));
+            Assert.Equal(NodeType.NotFound, tree.GetNodeType("a/x.txt"));
+            Assert.True(tree.FindNode("a/b/x.txt").IsFile);
+            Assert.Equal(new[] { top, deep }, tree.GetAllFiles());
+
+            Assert.True(tree.FindNode("a/b").Rename("c"));
+            Assert.Same(deep, tree.FindFile("a/c/x.txt"));
+            Assert.Null(tree.FindNode("a/b"));
+            Assert.Equal("a/c/x.txt", tree.FindNode("a/c/x.txt").GetNodePath('/'));
+
+            Assert.Same(deep, tree.DeleteFile("a/c/x.txt"));
+            Assert.Null(tree.FindFile("a/c/x.txt"));
+            Assert.Same(top, tree.DeleteFile(top));
+            tree.DeleteDirectory("a");
+            Assert.Null(tree.FindDirectory("a"));
+            Assert.Empty(tree.GetAllFiles());
+        }
+
+        [Fact]
+        public void PathsThatNameNoNodeFindNothing()
+        {
+            FileTree tree = NewTree();
+            tree.CreateFile(new TreeFile("a", "x.txt"));
+
+            Assert.Same(tree.FindDirectory(""), tree.FindNode(""));
+            Assert.Equal(NodeType.NotFound, tree.GetNodeType(""));
+            Assert.Null(tree.FindNode("a//x.txt"));
+            Assert.Null(tree.FindNode("a/x.txt/y"));
+            Assert.Null(tree.FindFile("a"));
+            Assert.Null(tree.FindDirectory("a/x.txt"));
+            Assert.Null(tree.CreateDirectory("a/x.txt"));
+            Assert.Null(tree.DeleteFile("a"));
+        }
+
+        [Fact]
+        public void NamesAreUniqueInAFolderWhateverTheirCase()
+        {
+            FileTree tree = NewTree();
+            FileNode node = tree.CreateFile(new TreeFile("a", "x.txt"));
+            DirectoryNode a = tree.FindDirectory("a");
+
+            Assert.Same(node, tree.CreateFile(new TreeFile("A", "X.txt")));
+            Assert.Null(tree.CreateFile(new TreeFile("", "A")));
+            Assert.False(node.Rename("X.TXT"));
+            LogicalException e = Assert.Throws<LogicalException>(() => a.AddSubNode(new DirectoryNode(a, "X.TXT")));
+            Assert.Contains("X.TXT", e.Message);
+            Assert.Single(a.GetFileNodes());
+        }
+    }
+}
