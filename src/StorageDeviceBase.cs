@@ -274,12 +274,10 @@ namespace QualaTor
             if (Path.Length >= path.Length)
                 return false;
 
-            // A prefix test ignoring case; a root of "d:\ab" also matches "d:\abc\x", since no
-            // separator is checked after the prefix.
-            if (0 == path.IndexOf(Path, 0, Path.Length, StringComparison.CurrentCultureIgnoreCase))
-                return true;
-            else
-                return false;
+            // A prefix test ignoring case, up to a separator: a root of "d:\ab" holds "d:\ab\x" but
+            // not "d:\abc\x".
+            string root = Path.TrimEnd(PathSeparator) + PathSeparator;
+            return path.StartsWith(root, StringComparison.CurrentCultureIgnoreCase) && path.Length > root.Length;
         }
 
         /// <summary>
@@ -293,21 +291,22 @@ namespace QualaTor
             if ((string.IsNullOrEmpty(path)) || string.IsNullOrEmpty(Path))
                 return path;
 
-            // Leading and trailing separators are stripped before the length and prefix checks, so
-            // "\d:\a\" is treated like "d:\a".
+            // Leading and trailing separators are stripped off the path and the root before the
+            // length and prefix checks, so "\d:\a\" is treated like "d:\a" and "/tmp/a" like "tmp/a".
             path = path.Trim(new char[] { PathSeparator });
+            string root = Path.Trim(new char[] { PathSeparator });
 
-            // Null when the trimmed path is no longer than the root, which includes the root
-            // itself.
-            if (Path.Length >= path.Length)
+            // Null unless the trimmed path goes on below the root after a separator, which leaves
+            // out the root itself and "d:\abc" under a root of "d:\ab".
+            if (root.Length >= path.Length || PathSeparator != path[root.Length])
                 return null;
 
-            int index = path.IndexOf(Path, 0, Path.Length, StringComparison.CurrentCultureIgnoreCase);
+            int index = path.IndexOf(root, 0, root.Length, StringComparison.CurrentCultureIgnoreCase);
             if (0 == index)
             {
                 // Example: root "d:\data" and path "d:\data\x\y.txt" leave "x\y.txt" after the
                 // prefix is removed and separators trimmed.
-                path = path.Remove(index, Path.Length);
+                path = path.Remove(index, root.Length);
                 path = path.Trim(new char[] { PathSeparator });
             }
             else

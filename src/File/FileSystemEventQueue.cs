@@ -14,8 +14,7 @@ namespace QualaTor.File
         private List<FileSystemEventArg> m_events;
 
         /// <summary>
-        /// Guards only recording. Clear and Events do not take it, so they must not run while
-        /// events are being recorded.
+        /// Guards recording, Clear and Events.
         /// </summary>
         object lockObj = new object();
 
@@ -44,7 +43,7 @@ namespace QualaTor.File
         public IEnumerable<FileSystemEventArg> Events
         {
             // Returns a copy, so callers may enumerate it while recording goes on.
-            get { return m_events.ToArray(); }
+            get { lock (lockObj) { return m_events.ToArray(); } }
         }
 
         /// <summary>
@@ -124,7 +123,11 @@ namespace QualaTor.File
 
         public void RecordEventDirModify(string originalPath, string newPath)
         {
-
+            if (string.IsNullOrEmpty(originalPath) || string.IsNullOrEmpty(newPath))
+            {
+                return;
+            }
+            this.RecordEvent(new DirMoveEventArg(originalPath, newPath));
         }
 
 
@@ -190,17 +193,20 @@ namespace QualaTor.File
         /// <returns></returns>
         public int Clear(int front)
         {
-            if (front <= 0)
+            lock (lockObj)
             {
+                if (front <= 0)
+                {
+                    return m_events.Count;
+                }
+                if (front >= m_events.Count)
+                {
+                    m_events.Clear();
+                    return 0;
+                }
+                m_events.RemoveRange(0, front);
                 return m_events.Count;
             }
-            if (front >= m_events.Count)
-            {
-                m_events.Clear();
-                return 0;
-            }
-            m_events.RemoveRange(0, front);
-            return m_events.Count;
         }
     }
 }

@@ -43,6 +43,10 @@ namespace QualaTor.File
             {
                 return m_parent;
             }
+            internal set
+            {
+                m_parent = value;
+            }
         }
 
         /// <summary>

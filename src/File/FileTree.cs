@@ -376,11 +376,11 @@ namespace QualaTor.File
         /// <param name="parNode">移动之后的文件结点之上的目录结点</param>
         public FileSystemNode MoveNode(FileSystemNode node, DirectoryNode parNode)
         {
-            // Adds the node under the new parent first, then removes it from the old one. The
-            // node's Parent field is never changed, so the old parent is the one it leaves; the
-            // node's name and Parent then still point to the old place.
+            // Adds the node under the new parent first, then removes it from the old one and
+            // points its Parent at the new one.
             parNode.AddSubNode(node);
             node.Parent.RemoveSubNode(node);
+            node.Parent = parNode;
             return node;
         }
     }

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
 using Xunit;
 using ZwBase;
 
@@ -13,33 +10,6 @@ namespace QualaTor.Tests
     /// </summary>
     public class FileTreeTests
     {
-        /// <summary>
-        /// A file that only has a place in the tree.
-        /// </summary>
-        class TreeFile : FileBase
-        {
-            string m_path;
-            string m_name;
-
-            public TreeFile(string path, string name) : base(null) { m_path = path; m_name = name; }
-
-            public override string Name { get { return m_name; } }
-            public override string Path { get { return m_path; } set { m_path = value; } }
-            public override string Extension { get { return string.Empty; } }
-            public override string FullName { get { return m_name; } }
-            public override string NameWithExtension { get { return m_name; } }
-            public override string RelativePathWithName { get { return m_path + "/" + m_name; } }
-            public override bool Exists { get { return true; } }
-            public override DateTime LastModify { get; set; }
-            public override DateTime Creation { get { return DateTime.MinValue; } }
-            public override long Size { get { return 0; } }
-            protected override Stream SubOpenForRead() { return null; }
-            protected override Stream SubOpenForWrite() { return null; }
-            protected override IFile SubCreate() { return this; }
-            protected override bool SubDelete() { return true; }
-            protected override void SubClose() { }
-        }
-
         static FileTree NewTree()
         {
             FileTree tree = new FileTree(new DirectoryNode(null, "root"));
@@ -51,8 +21,8 @@ namespace QualaTor.Tests
         public void CreateFindRenameDeleteAndList()
         {
             FileTree tree = NewTree();
-            IFile deep = new TreeFile("a/b", "x.txt");
-            IFile top = new TreeFile("", "r.txt");
+            IFile deep = new LocalFile(null, "a/b", "x.txt");
+            IFile top = new LocalFile(null, "", "r.txt");
 
             DirectoryNode b = tree.CreateDirectory("a/b");
             Assert.Same(b, tree.CreateFile(deep).Parent);
@@ -83,7 +53,7 @@ namespace QualaTor.Tests
         public void PathsThatNameNoNodeFindNothing()
         {
             FileTree tree = NewTree();
-            tree.CreateFile(new TreeFile("a", "x.txt"));
+            tree.CreateFile(new LocalFile(null, "a", "x.txt"));
 
             Assert.Same(tree.FindDirectory(""), tree.FindNode(""));
             Assert.Equal(NodeType.NotFound, tree.GetNodeType(""));
@@ -99,11 +69,11 @@ namespace QualaTor.Tests
         public void NamesAreUniqueInAFolderWhateverTheirCase()
         {
             FileTree tree = NewTree();
-            FileNode node = tree.CreateFile(new TreeFile("a", "x.txt"));
+            FileNode node = tree.CreateFile(new LocalFile(null, "a", "x.txt"));
             DirectoryNode a = tree.FindDirectory("a");
 
-            Assert.Same(node, tree.CreateFile(new TreeFile("A", "X.txt")));
-            Assert.Null(tree.CreateFile(new TreeFile("", "A")));
+            Assert.Same(node, tree.CreateFile(new LocalFile(null, "A", "X.txt")));
+            Assert.Null(tree.CreateFile(new LocalFile(null, "", "A")));
             Assert.False(node.Rename("X.TXT"));
             LogicalException e = Assert.Throws<LogicalException>(() => a.AddSubNode(new DirectoryNode(a, "X.TXT")));
             Assert.Contains("X.TXT", e.Message);
