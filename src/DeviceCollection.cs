@@ -11,8 +11,8 @@ namespace QualaTor
     {
         #region internal types;
         /// <summary>
-        /// Two keys are equal when their ID plus path strings match ignoring case under the current
-        /// culture.
+        /// Two keys are equal when their key strings match ignoring case under the current culture,
+        /// and then hash alike.
         /// </summary>
         class DeviceKeyComparer : IEqualityComparer<DeviceKey>
         {
@@ -26,9 +26,7 @@ namespace QualaTor
                 if (key == null)
                     throw new System.Exception("null DeviceKey object");
 
-                // The hash is case-sensitive while Equals ignores case, so keys differing only in
-                // case may land in different buckets and not be found as equal.
-                return key.KeyString.GetHashCode();
+                return System.StringComparer.CurrentCultureIgnoreCase.GetHashCode(key.KeyString);
             }
         }
         #endregion
@@ -73,14 +71,12 @@ namespace QualaTor
 
             DeviceKey key = new DeviceKey(newDev);
             // A device whose ID plus path is already registered is refused and keeps its old event
-            // handler.
-            if (m_Devices.ContainsKey(key))
-                return null;
-
-            // The lookup above runs outside the lock, so two callers adding the same key at once
-            // can both pass it and the second Add then throws.
+            // handler. The lookup and the Add share the lock, so of two callers adding the same key
+            // at once only one gets in.
             lock (m_Devices)
             {
+                if (m_Devices.ContainsKey(key))
+                    return null;
                 m_Devices.Add(key, newDev);
             }
 
@@ -199,9 +195,9 @@ namespace QualaTor
         /// </summary>
         public string KeyString
         {
-            // Plain concatenation, so ID "ab" with path "c" and ID "a" with path "bc" give the
-            // same key string "abc".
-            get { return ID + Path; }
+            // The ID's length goes first, so ID "ab" with path "c" ("2|abc") and ID "a" with path
+            // "bc" ("1|abc") stay apart; a null path reads as an empty one.
+            get { return ID.Length + "|" + ID + Path; }
         }
 
         /// <summary>

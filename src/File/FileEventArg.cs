@@ -173,7 +173,7 @@ namespace QualaTor.File
         /// </summary>
         /// <param name="originalPath">文件路径</param>
         /// <param name="name">新的名字</param>
-        public DirRenameEventArg(string originalPath, string name) : base(FileSystemEventType.Rename, FileSystemItemType.File)
+        public DirRenameEventArg(string originalPath, string name) : base(FileSystemEventType.Rename, FileSystemItemType.Folder)
         {
             this.OriginalPath = originalPath;
             this.Name = name;

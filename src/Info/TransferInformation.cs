@@ -106,13 +106,11 @@ namespace QualaTor.Info
             dict[info._fileId]._transfered += info._transfered;
             _totalTransfered += info._transfered;
 
-            // This compares this report's amount, not the accumulated one. A 100-byte file
-            // reported as a single 100-byte chunk adds 100 and then subtracts 100 from the overall
-            // transferred.
-            if (info._totalSize <= info._transfered)
+            // A file is done once the bytes accumulated for it reach its size, whatever the
+            // chunking; the overall transferred then holds all of its bytes.
+            if (info._totalSize <= dict[info._fileId]._transfered)
             {
                 dict.Remove(info._fileId);
-                _totalTransfered -= info._totalSize;
             }
         }
 

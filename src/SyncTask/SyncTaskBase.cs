@@ -92,11 +92,9 @@ namespace QualaTor.SyncTask
                 throw new Exception("null task param");
             }
 
+            // Handlers first see the task on its first state change, once the derived
+            // constructors have set its Path and Size.
             m_srcDev = dev;
-
-            // This runs before any derived constructor body. Handlers therefore receive a file
-            // task while its Path is still empty and its Size is still 0.
-            Handle(null);
         }
 
         /// <summary>

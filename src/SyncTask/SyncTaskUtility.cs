@@ -5,6 +5,7 @@ using ZwBase;
 using QualaTor.Device;
 using QualaTor.FailTask;
 using QualaTor.File;
+using QualaTor.Info;
 using QualaTor.SybleException;
 
 namespace QualaTor.SyncTask
@@ -64,17 +65,11 @@ namespace QualaTor.SyncTask
                 }
 
                 // The read size is capped at the source length. For example, a 65536-byte cache
-                // and a 10-byte file read at most 10 bytes per call.
+                // and a 10-byte file read at most 10 bytes per call; an empty source reads nothing
+                // and leaves an empty destination file.
                 if (length > srcStream.Length)
                 {
                     length = (int)srcStream.Length;
-                }
-
-                // An empty source returns here, before CreateFile, so no destination file is
-                // created for a zero-byte source.
-                if (length <= 0)
-                {
-                    return;
                 }
 
                 // map dest file name
@@ -105,16 +100,14 @@ namespace QualaTor.SyncTask
                 }
                                                           
                 int copySize = 0;
-                // The loop repeats while a read fills the whole length, and the first short read
-                // ends it. With length 64 KB and a 150 KB file, the reads are 64, 64 and 22 KB.
-                // With a 128 KB file they are 64, 64 and 0 KB, and writing zero bytes is harmless.
-                do
+                // The loop repeats until a read returns nothing, since a read may return fewer
+                // bytes than asked before the end. Each chunk written is reported.
+                while (0 < (copySize = srcStream.Read(cache, offset, length)))
                 {
-                    copySize = srcStream.Read(cache, offset, length);
-
                     destStream.Write(cache, offset, copySize);
 
-                } while (copySize >= length);
+                    new TransferInformation(srcFile.FullName, srcStream.Length, copySize, false).Handle(null);
+                }
 
                 // we should seek to origin
                 if (srcStream.CanSeek)
@@ -263,10 +256,12 @@ namespace QualaTor.SyncTask
             catch (Exception e)
             {
                 Trace.WriteLine("TaskError: " + e.ToString());
+                task.Finish = DateTime.Now;
                 task.State = SyncTaskState.Error;
-                // The wrapped exception carries only the stack trace text of the original. On this
-                // path Finish stays MinValue.
-                task.SyncException = new FailTaskException(task, e.StackTrace);
+                // A FailTaskException that the task threw is kept, so a delay or a throw-away
+                // is handled as such; any other exception is wrapped with only the stack trace
+                // text of the original.
+                task.SyncException = (e as FailTaskException) ?? new FailTaskException(task, e.StackTrace);
                 FailTaskHandle.HandleFailTask(task.SyncException);
 
                 return po;

@@ -18,7 +18,7 @@ namespace QualaTor.Tests
         }
 
         [Fact]
-        public void CreateFindRenameDeleteAndList()
+        public void CreateFindRenameMoveDeleteAndList()
         {
             FileTree tree = NewTree();
             IFile deep = new LocalFile(null, "a/b", "x.txt");
@@ -41,8 +41,13 @@ namespace QualaTor.Tests
             Assert.Null(tree.FindNode("a/b"));
             Assert.Equal("a/c/x.txt", tree.FindNode("a/c/x.txt").GetNodePath('/'));
 
-            Assert.Same(deep, tree.DeleteFile("a/c/x.txt"));
-            Assert.Null(tree.FindFile("a/c/x.txt"));
+            FileSystemNode moved = tree.MoveNode(tree.FindNode("a/c/x.txt"), tree.CreateDirectory("e"));
+            Assert.Same(deep, tree.FindFile("e/x.txt"));
+            Assert.Null(tree.FindNode("a/c/x.txt"));
+            Assert.Equal("e/x.txt", moved.GetNodePath('/'));
+            Assert.True(moved.Rename("y.txt"));
+            Assert.Same(deep, tree.DeleteFile("e/y.txt"));
+            Assert.Null(tree.FindFile("e/y.txt"));
             Assert.Same(top, tree.DeleteFile(top));
             tree.DeleteDirectory("a");
             Assert.Null(tree.FindDirectory("a"));

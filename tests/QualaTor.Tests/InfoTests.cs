@@ -12,24 +12,20 @@ namespace QualaTor.Tests
     public class InfoTests
     {
         /// <summary>
-        /// Keeps every object that it is handed.
+        /// A formatter that hands what it formats on to its presenter.
         /// </summary>
-        class Recorder : ISyncInfoHandle, ISyncCoreInfoFormatter, ISyncCoreInfoPresenter
+        class FormatRecorder : Recorder, ISyncCoreInfoFormatter, ISyncCoreInfoPresenter
         {
-            public List<object> m_seen = new List<object>();
             Type m_infoType;
             bool m_bOnce;
 
-            public Recorder() { }
-
-            public Recorder(Type infoType, bool bOnce)
+            public FormatRecorder(Type infoType, bool bOnce)
             {
                 m_infoType = infoType;
                 m_bOnce = bOnce;
             }
 
-            public void Handle(object data) { lock (m_seen) { m_seen.Add(data); } }
-            public void FormatInfo(ISyncCoreInfoPresenter presenter, object info) { ((Recorder)presenter).Handle(info); Handle(info); }
+            public void FormatInfo(ISyncCoreInfoPresenter presenter, object info) { presenter.Handle(info); Handle(info); }
             public Type InfoType { get { return m_infoType; } }
             public bool DisplayOnlyOnce { get { return m_bOnce; } }
             public void SendSyncCoreInfo(object info) { }
@@ -53,8 +49,8 @@ namespace QualaTor.Tests
             SyncHandleHelper.Handle(new OtherInfo(), "two");
             SyncHandleHelper.Handle("no handler", "three");
 
-            Assert.Equal(new object[] { "one" }, exact.m_seen);
-            Assert.Equal(new object[] { "two" }, byBase.m_seen);
+            Assert.Equal(new object[] { "one" }, exact.Seen);
+            Assert.Equal(new object[] { "two" }, byBase.Seen);
         }
 
         [Fact]
@@ -66,18 +62,18 @@ namespace QualaTor.Tests
 
             new SyncInformation(text, EventID.PopUpWarn, EventID.Display).Handle(null);
 
-            SyncInformation si = (SyncInformation)rec.m_seen.Find(o => ((SyncInformation)o).Text == text);
+            SyncInformation si = (SyncInformation)Array.Find(rec.Seen, o => ((SyncInformation)o).Text == text);
             Assert.Equal(new List<EventID> { EventID.PopUpWarn, EventID.Display }, si.EventList);
         }
 
         [Fact]
         public void PresentHelperFormatsReplacesRemovesAndRunsOneShotOnce()
         {
-            Recorder presenter = new Recorder();
+            FormatRecorder presenter = new FormatRecorder(null, false);
             SyncCoreInfoPresentHelper helper = new SyncCoreInfoPresentHelper(presenter);
-            Recorder first = new Recorder(typeof(string), false);
-            Recorder second = new Recorder(typeof(string), false);
-            Recorder once = new Recorder(typeof(int), true);
+            FormatRecorder first = new FormatRecorder(typeof(string), false);
+            FormatRecorder second = new FormatRecorder(typeof(string), false);
+            FormatRecorder once = new FormatRecorder(typeof(int), true);
 
             helper.RegisteFormatter(first);
             helper.HandleSyncCoreInfo("a");
@@ -90,10 +86,10 @@ namespace QualaTor.Tests
             helper.HandleSyncCoreInfo(1);
             helper.HandleSyncCoreInfo(2);
 
-            Assert.Equal(new object[] { "a" }, first.m_seen);
-            Assert.Equal(new object[] { "b" }, second.m_seen);
-            Assert.Equal(new object[] { 1 }, once.m_seen);
-            Assert.Equal(new object[] { "a", "b", 1 }, presenter.m_seen);
+            Assert.Equal(new object[] { "a" }, first.Seen);
+            Assert.Equal(new object[] { "b" }, second.Seen);
+            Assert.Equal(new object[] { 1 }, once.Seen);
+            Assert.Equal(new object[] { "a", "b", 1 }, presenter.Seen);
             Assert.Null(helper.GetFormatter(typeof(int)));
         }
     }

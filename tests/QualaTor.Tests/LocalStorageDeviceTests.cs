@@ -16,25 +16,6 @@ namespace QualaTor.Tests
     /// </summary>
     public class LocalStorageDeviceTests
     {
-        static string Describe(FileSystemEventArg e)
-        {
-            switch (e)
-            {
-                case FileMoveEventArg m: return "file move " + m.OriginalPath + " " + m.NewPath;
-                case DirMoveEventArg m: return "dir move " + m.OriginalPath + " " + m.NewPath;
-                case FileRenameEventArg r: return "file rename " + r.OriginalPath + " " + r.Name;
-                case DirRenameEventArg r: return "dir rename " + r.OriginalPath + " " + r.Name;
-                case DirDeleteEventArg d: return "dir delete " + d.Path;
-                case FileDeleteEventArg d: return "file delete " + (null == d.File ? d.Path : d.File.RelativePathWithName);
-                default: return e.EventType + " " + e.File.RelativePathWithName;
-            }
-        }
-
-        static string P(params string[] parts)
-        {
-            return Path.Combine(parts);
-        }
-
         [Fact]
         public void PairingAndPaths()
         {
@@ -89,9 +70,9 @@ namespace QualaTor.Tests
 
             Assert.Equal(new[]
             {
-                "Create new.txt", "Modify c.txt", "file delete del.txt", "file rename r.txt r2.txt",
-                "file move m.txt " + P("sub", "m.txt"), "dir delete gone", "dir rename dr dr2",
-                "dir move dm " + P("sub", "dm"),
+                "File Create new.txt", "File Modify c.txt", "File Delete del.txt", "File Rename r.txt r2.txt",
+                "File Move m.txt " + P("sub", "m.txt"), "Folder Delete gone", "Folder Rename dr dr2",
+                "Folder Move dm " + P("sub", "dm"),
             }.OrderBy(s => s), seen.OrderBy(s => s));
             Assert.False(a.IsActivated);
             Assert.Equal(P(root, "sub", "dm", "y.txt"), a.GetFile(P("sub", "dm", "y.txt")).FullName);
@@ -197,8 +178,8 @@ namespace QualaTor.Tests
             second.GeneratePatchQueue();
 
             Assert.False(System.IO.File.Exists(P(root, ".qualator.patch")));
-            Assert.Equal(new[] { "file delete f.txt", "file delete gone.txt", "file move m.txt " + P("d", "m.txt"),
-                "file rename r.txt s.txt", "dir delete dd", "dir move dm " + P("d", "dm"), "dir rename dr ds", "Modify f.txt" },
+            Assert.Equal(new[] { "File Delete f.txt", "File Delete gone.txt", "File Move m.txt " + P("d", "m.txt"),
+                "File Rename r.txt s.txt", "Folder Delete dd", "Folder Move dm " + P("d", "dm"), "Folder Rename dr ds", "File Modify f.txt" },
                 second.EventQueue.Events.Select(Describe));
         }
 
@@ -233,7 +214,7 @@ namespace QualaTor.Tests
 
             Write(root, "mark.txt", "");
             WaitFor(() => a.IsActivated);
-            Assert.Equal(new[] { "Create mark.txt" }, a.EventQueue.Events.Select(Describe));
+            Assert.Equal(new[] { "File Create mark.txt" }, a.EventQueue.Events.Select(Describe));
         }
     }
 }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Xunit;
 
 using QualaTor.Device;
+using QualaTor.File;
+using QualaTor.Info;
 
 namespace QualaTor.Tests
 {
@@ -12,6 +15,31 @@ namespace QualaTor.Tests
     /// </summary>
     static class TestUtil
     {
+        /// <summary>
+        /// Item type, event type and paths.
+        /// </summary>
+        public static string Describe(FileSystemEventArg e)
+        {
+            return e.ItemType + " " + e.EventType + " " + e switch
+            {
+                FileMoveEventArg m => m.OriginalPath + " " + m.NewPath,
+                DirMoveEventArg m => m.OriginalPath + " " + m.NewPath,
+                FileRenameEventArg r => r.OriginalPath + " " + r.Name,
+                DirRenameEventArg r => r.OriginalPath + " " + r.Name,
+                DirDeleteEventArg d => d.Path,
+                FileDeleteEventArg d when null == d.File => d.Path,
+                _ => e.File.RelativePathWithName,
+            };
+        }
+
+        /// <summary>
+        /// A path from its parts, with this platform's separator.
+        /// </summary>
+        public static string P(params string[] parts)
+        {
+            return Path.Combine(parts);
+        }
+
         /// <summary>
         /// A new empty folder under the temp folder.
         /// </summary>
@@ -49,6 +77,33 @@ namespace QualaTor.Tests
                 Assert.True(DateTime.Now < deadline, "timed out");
                 Thread.Sleep(20);
             }
+        }
+    }
+
+    /// <summary>
+    /// Keeps how each object handed to it looks at that moment.
+    /// </summary>
+    class Recorder : ISyncInfoHandle
+    {
+        Func<object, object> m_look;
+        List<object> m_seen = new List<object>();
+
+        public Recorder(Func<object, object> look = null)
+        {
+            m_look = look ?? (o => o);
+        }
+
+        public void Handle(object data)
+        {
+            lock (m_seen)
+            {
+                m_seen.Add(m_look(data));
+            }
+        }
+
+        public object[] Seen
+        {
+            get { lock (m_seen) { return m_seen.ToArray(); } }
         }
     }
 }
