@@ -57,18 +57,25 @@ namespace QualaTor
         {
             if (disposing)
             {
-                if (m_trigger != null)
-                    m_trigger.Dispose();
-                m_trigger = null;
-
                 if (m_scheduler != null)
                 {
                     // Sync is stopped first unless a stop was already requested, so devices are
                     // saved and released before the scheduler goes away.
                     if (!m_scheduler.StopHasRequired)
                         StopSynchronize();
-                    m_scheduler.Dispose();
                 }
+                // The trigger goes once a heartbeat in progress, which uses the scheduler, has
+                // ended; the heartbeat is stopped first, so that it does not set the trigger again.
+                StopHartbeat();
+                using (ManualResetEvent ended = new ManualResetEvent(false))
+                {
+                    if (m_trigger != null && m_trigger.Dispose(ended))
+                        ended.WaitOne();
+                }
+                m_trigger = null;
+
+                if (m_scheduler != null)
+                    m_scheduler.Dispose();
                 m_scheduler = null;
 
                 ReleaseAllDevice();
@@ -187,8 +194,14 @@ namespace QualaTor
             get { lock(m_devices){ return m_devices.Devices; } }
         }
 
+        /// <summary>
+        /// Cancels the devices' file operations and stops the scheduler, dropping its queued tasks;
+        /// heartbeat rounds return at once until StartSynchronize.
+        /// </summary>
         public void CancelAllSynchronizeWork()
         {
+            DistributeCancelSignal();
+            m_scheduler.Stop();
         }
         /// <summary>
         /// Function used by trigger, do sync work here
@@ -380,8 +393,20 @@ namespace QualaTor
         /// </summary>
         public void ExitSynchronize()
         {
-            foreach (IStorageDevice dev in m_devices.Devices)
+            StopHartbeat();
+            lock (m_devices)
             {
+                // The devices stay registered; StartSynchronize connects them and builds their patch
+                // queues anew.
+                foreach (IStorageDevice dev in m_devices.Devices)
+                {
+                    if (dev != null && dev.IsConnected)
+                    {
+                        dev.SavePatch();
+                        dev.Disconnect();
+                        dev.HasImplementPatch = false;
+                    }
+                }
             }
         }
 

@@ -23,26 +23,6 @@ namespace QualaTor.Tests
     public class SyncTaskTests
     {
         /// <summary>
-        /// A task that throws what it is given.
-        /// </summary>
-        class ThrowingTask : DirectorySyncTaskBase
-        {
-            Func<ISyncTask, Exception> m_make;
-
-            public ThrowingTask(IStorageDevice dev, string path, Func<ISyncTask, Exception> make) : base(dev, path)
-            {
-                m_make = make;
-            }
-
-            public override FileSystemEventType TaskType { get { return FileSystemEventType.Unkown; } }
-
-            public override void Execute(byte[] cache, int offset, int length)
-            {
-                throw m_make(this);
-            }
-        }
-
-        /// <summary>
         /// A file whose stream returns at most three bytes a read.
         /// </summary>
         class TrickleFile : LocalFile
@@ -156,7 +136,7 @@ namespace QualaTor.Tests
             Exception thrown = null;
             ISyncTask Make(string path, Func<ISyncTask, Exception> make)
             {
-                return new ThrowingTask(a, id + path, t => thrown = make(t));
+                return new ActionTask(a, id + path, t => { throw thrown = make(t); });
             }
 
             ISyncTask plain = Make("plain", t => new InvalidOperationException());

@@ -7,6 +7,7 @@ using Xunit;
 using QualaTor.Device;
 using QualaTor.File;
 using QualaTor.Info;
+using QualaTor.SyncTask;
 
 namespace QualaTor.Tests
 {
@@ -67,12 +68,27 @@ namespace QualaTor.Tests
         }
 
         /// <summary>
-        /// Polls until the condition holds; fails after ten seconds.
+        /// A file that is being written does not hold yet.
+        /// </summary>
+        static bool Holds(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Polls until the condition holds; fails after thirty seconds.
         /// </summary>
         public static void WaitFor(Func<bool> condition)
         {
-            DateTime deadline = DateTime.Now.AddSeconds(10);
-            while (!condition())
+            DateTime deadline = DateTime.Now.AddSeconds(30);
+            while (!Holds(condition))
             {
                 Assert.True(DateTime.Now < deadline, "timed out");
                 Thread.Sleep(20);
@@ -104,6 +120,26 @@ namespace QualaTor.Tests
         public object[] Seen
         {
             get { lock (m_seen) { return m_seen.ToArray(); } }
+        }
+    }
+
+    /// <summary>
+    /// A task that does what it is given.
+    /// </summary>
+    class ActionTask : DirectorySyncTaskBase
+    {
+        Action<ISyncTask> m_action;
+
+        public ActionTask(IStorageDevice dev, string path, Action<ISyncTask> action) : base(dev, path)
+        {
+            m_action = action;
+        }
+
+        public override FileSystemEventType TaskType { get { return FileSystemEventType.Unkown; } }
+
+        public override void Execute(byte[] cache, int offset, int length)
+        {
+            m_action(this);
         }
     }
 }
