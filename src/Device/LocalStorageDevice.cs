@@ -13,8 +13,8 @@ namespace QualaTor.Device
     /// A folder of the local file system (a folder on disk, a mounted USB disk) as a storage device.
     /// Every path that its methods take is relative to the device root. A FileSystemWatcher keeps the
     /// tree in step with the disk and records the changes in EventQueue; a change that the device
-    /// made itself is already in the tree and records nothing.
-    /// The device's own changes, the watcher and the taking out of events share the lock of EventQueue.
+    /// made itself is already in the tree and records nothing. The device's own changes, the watcher
+    /// and the taking out of events share the lock of EventQueue.
     /// </summary>
     public class LocalStorageDevice : StorageDeviceBase
     {
