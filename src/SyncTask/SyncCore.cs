@@ -96,13 +96,15 @@ namespace QualaTor.SyncTask
         }
 
         /// <summary>
-        /// No new task is taken until Run; the one in hand finishes.
+        /// No new task is taken until Run; the one in hand finishes. A WaitIdle in progress with tasks
+        /// queued ends.
         /// </summary>
         public void Pause()
         {
             lock (m_tasks)
             {
                 m_bPaused = true;
+                Monitor.PulseAll(m_tasks);
             }
         }
 

@@ -184,18 +184,18 @@ namespace QualaTor.Tests
             Assert.True(dev.Connect());
             using ManualResetEventSlim gate = new ManualResetEventSlim();
             Recorder ran = new Recorder();
-            ISyncTask Task(string name)
+            ISyncTask Gated(string name)
             {
                 return new ActionTask(dev, name, t => { gate.Wait(); ran.Handle(t.Path); });
             }
 
             using (SyncCore core = new SyncCore())
             {
-                ISyncTask one = Task("1");
+                ISyncTask one = Gated("1");
                 core.Run();
                 core.StartSycnTask(null);
                 core.StartSycnTask(one);
-                core.StartSycnTask(Task("2"));
+                core.StartSycnTask(Gated("2"));
                 WaitFor(() => SyncTaskState.Deciding == one.State);
                 Assert.False(core.WaitStop(0));
                 core.Pause();
@@ -204,24 +204,33 @@ namespace QualaTor.Tests
                 Assert.False(core.WaitIdle(TimeSpan.FromMilliseconds(-1)));
                 Assert.Equal(new object[] { "1" }, ran.Seen);
                 core.Run();
-                core.StartSycnTask(Task("3"));
+                core.StartSycnTask(Gated("3"));
                 Assert.True(core.WaitIdle(TimeSpan.FromMilliseconds(-1)));
                 Assert.Equal(new object[] { "1", "2", "3" }, ran.Seen);
 
                 core.Pause();
-                core.StartSycnTask(Task("4"));
+                core.StartSycnTask(Gated("4"));
                 core.Stop();
                 Assert.True(core.StopHasRequired && !core.IsBusy && core.WaitIdle(TimeSpan.Zero));
                 core.Run();
-                core.StartSycnTask(Task("5"));
+                core.StartSycnTask(Gated("5"));
                 Assert.True(core.WaitIdle(TimeSpan.FromMilliseconds(-1)));
                 Assert.Equal(new object[] { "1", "2", "3", "5" }, ran.Seen);
 
-                Recorder notes = new Recorder(o => ((SyncInformation)o).Text + " " + ((SyncInformation)o).EventList.Single());
+                Recorder notes = new Recorder(o => ((SyncInformation)o).Text + " " + string.Join("+", ((SyncInformation)o).EventList));
                 SyncHandleHelper.RegisterHandle(typeof(SyncInformation), notes);
                 string id = Guid.NewGuid().ToString("N");
                 core.HandleException(new Exception(id));
                 Assert.Contains(id + " " + EventID.PopUpError, notes.Seen);
+            }
+
+            using (SyncCore unstarted = new SyncCore())
+            {
+                unstarted.StartSycnTask(Gated("queued"));
+                System.Threading.Tasks.Task<bool> waiting = System.Threading.Tasks.Task.Run(() => unstarted.WaitIdle(TimeSpan.FromMilliseconds(-1)));
+                WaitFor(() => System.Threading.Tasks.TaskStatus.Running == waiting.Status);
+                unstarted.Pause();
+                Assert.True(waiting.Wait(TimeSpan.FromSeconds(30)) && !waiting.Result);
             }
 
             SyncCore limited = new SyncCore();
@@ -230,7 +239,7 @@ namespace QualaTor.Tests
             {
                 ISyncTask big = new FileCreateSyncTask(dev, dev.GetFile("big.txt"));
                 limited.StartSycnTask(big);
-                limited.StartSycnTask(Task("folder"));
+                limited.StartSycnTask(Gated("folder"));
                 Assert.Equal(SyncTaskState.Declined, big.State);
                 Assert.True(limited.IsBusy);
             }
