@@ -42,11 +42,21 @@ namespace QualaTor.Tests
         }
 
         /// <summary>
+        /// Holds the folders of this test run; removed when the run ends.
+        /// </summary>
+        static readonly string sRunFolder = Path.Combine(Path.GetTempPath(), "qualator-" + Guid.NewGuid().ToString("N"));
+
+        static TestUtil()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(sRunFolder, true);
+        }
+
+        /// <summary>
         /// A new empty folder under the temp folder.
         /// </summary>
         public static string NewFolder()
         {
-            string path = Path.Combine(Path.GetTempPath(), "qualator-" + Guid.NewGuid().ToString("N"));
+            string path = Path.Combine(sRunFolder, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             return path;
         }
