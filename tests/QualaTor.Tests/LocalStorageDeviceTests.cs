@@ -52,8 +52,7 @@ namespace QualaTor.Tests
             a.MakeFriends(b);
             Assert.True(a.Connect() && b.Connect());
             List<string> seen = new List<string>();
-            List<ISyncTask> tasks = new List<ISyncTask>();
-            a.FileEventHandler = (dev, e) => { tasks.Add(e.GetTask(dev)); seen.Add(Describe(e)); };
+            a.FileEventHandler = (dev, e) => { Assert.NotNull(e.GetTask(dev)); seen.Add(Describe(e)); };
 
             a.CreateFile(P("own", "o.txt"));
             Write(root, "new.txt", "new");
