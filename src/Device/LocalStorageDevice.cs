@@ -304,9 +304,10 @@ namespace QualaTor.Device
         }
 
         /// <summary>
-        /// Moves or renames a node of the tree, and sets the path and name of every file that it holds.
+        /// Moves or renames a node of the tree, and sets the path and name of every file that it holds;
+        /// null when the node is missing or the new place is taken.
         /// </summary>
-        bool MoveInTree(string orgPath, string destPath)
+        FileSystemNode MoveInTree(string orgPath, string destPath)
         {
             lock (Tree)
             {
@@ -314,7 +315,7 @@ namespace QualaTor.Device
                 DirectoryNode parent = Tree.CreateDirectory(GetDirectoryName(destPath));
                 string name = GetFileName(destPath);
                 if (null == node || node.IsRoot || null == parent || null != parent.GetSubNode(name))
-                    return false;
+                    return null;
                 if (parent != node.Parent)
                     Tree.MoveNode(node, parent);
                 node.Rename(name);
@@ -329,7 +330,7 @@ namespace QualaTor.Device
                     file.FileObject.Path = file.Parent.GetNodePath(PathSeparator);
                     ((LocalFile)file.FileObject).SetName(file.Name);
                 }
-                return true;
+                return node;
             }
         }
 
@@ -340,12 +341,12 @@ namespace QualaTor.Device
         {
             lock (m_eventQueue)
             {
-                NodeType type = TreeGetNodeType(orgPath);
-                if (NodeType.NotFound == type || !MoveInTree(orgPath, destPath))
+                FileSystemNode node = MoveInTree(orgPath, destPath);
+                if (null == node)
                     return false;
                 string dest = FullPath(destPath);
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(dest));
-                if (NodeType.File == type)
+                if (node.IsFile)
                     System.IO.File.Move(FullPath(orgPath), dest);
                 else
                     Directory.Move(FullPath(orgPath), dest);
@@ -406,7 +407,7 @@ namespace QualaTor.Device
             {
                 ScanIn(path, true);
             }
-            else if (!MoveInTree(orgPath, path))
+            else if (null == MoveInTree(orgPath, path))
             {
                 if (NodeType.File == type && TreeHasFile(path))
                 {
