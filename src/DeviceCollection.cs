@@ -52,9 +52,9 @@ namespace QualaTor
         {
             get
             {
-                // Returns a snapshot array, so callers can enumerate while devices are added or
-                // removed.
-                return m_Devices.Values.ToArray();
+                // Returns a snapshot array, taken under the lock, so callers can enumerate while
+                // devices are added or removed.
+                lock (m_Devices) { return m_Devices.Values.ToArray(); }
             }
         }
 
@@ -92,9 +92,7 @@ namespace QualaTor
                 return;
 
             DeviceKey key = new DeviceKey(dev);
-            if (!m_Devices.ContainsKey(key))
-                return;
-
+            // Every read and write of the dictionary takes its lock.
             lock(m_Devices)
             {
                 m_Devices.Remove(key);
@@ -109,7 +107,7 @@ namespace QualaTor
 
             DeviceKey key = new DeviceKey(dev);
 
-            return m_Devices.ContainsKey(key);
+            lock (m_Devices) { return m_Devices.ContainsKey(key); }
         }
         public IStorageDevice FindDevice(string id, string path)
         {
@@ -120,8 +118,11 @@ namespace QualaTor
             // registered with an empty path.
             DeviceKey key = new DeviceKey(id, path);
 
-            if (m_Devices.ContainsKey(key))
-                return m_Devices[key];
+            lock (m_Devices)
+            {
+                if (m_Devices.ContainsKey(key))
+                    return m_Devices[key];
+            }
 
             return null;
         }
@@ -133,11 +134,14 @@ namespace QualaTor
 
             // A linear scan; the first device whose name matches ignoring case wins when several
             // share a name.
-            foreach (var kvp in m_Devices)
+            lock (m_Devices)
             {
-                if (kvp.Value != null && !string.IsNullOrEmpty(kvp.Value.Name)
-                    && devName.Equals(kvp.Value.Name, System.StringComparison.CurrentCultureIgnoreCase))
-                    return kvp.Value;
+                foreach (var kvp in m_Devices)
+                {
+                    if (kvp.Value != null && !string.IsNullOrEmpty(kvp.Value.Name)
+                        && devName.Equals(kvp.Value.Name, System.StringComparison.CurrentCultureIgnoreCase))
+                        return kvp.Value;
+                }
             }
 
             return null;
@@ -149,7 +153,7 @@ namespace QualaTor
         public void Clear()
         {
             if (m_Devices != null)
-                m_Devices.Clear();
+                lock (m_Devices) { m_Devices.Clear(); }
         }
     }
 

@@ -369,13 +369,16 @@ namespace QualaTor
         /// <param name="task"></param>
         public void FeedBackFailedTask(ISyncTask task)
         {
-            if (task == null || m_failedTasks == null)
+            // The queue is read once, so a Dispose on another thread cannot null it between the
+            // check and the lock.
+            Queue<ISyncTask> failedTasks = m_failedTasks;
+            if (task == null || failedTasks == null)
                 return;
 
-            lock (m_failedTasks)
+            lock (failedTasks)
             {
-                m_failedTasks.Enqueue(task);
-                FailedTaskInformation info = new FailedTaskInformation(m_failedTasks);
+                failedTasks.Enqueue(task);
+                FailedTaskInformation info = new FailedTaskInformation(failedTasks);
                 info.Handle(null);
             }
         }
@@ -423,7 +426,7 @@ namespace QualaTor
                 m_destDevice = null;
                 m_extensions = null;
                 if (m_failedTasks != null)
-                    m_failedTasks.Clear();
+                    lock (m_failedTasks) { m_failedTasks.Clear(); }
                 // After disposal FeedBackFailedTask and RetryFailedTasks return early because the
                 // queue is null.
                 m_failedTasks = null;

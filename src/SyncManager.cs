@@ -350,7 +350,12 @@ namespace QualaTor
                 StopHartbeat();
 
                 DistributeCancelSignal();
-                ReleaseAllDevice();
+                // Under the devices' lock, so a heartbeat round in progress ends before its
+                // devices are released.
+                lock (m_devices)
+                {
+                    ReleaseAllDevice();
+                }
             }
             catch (Exception e)
             {

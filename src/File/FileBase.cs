@@ -144,10 +144,9 @@ namespace QualaTor.File
                     return null;
                 }
                 m_curStream = SubOpenForRead();
+                // Read inside the lock, so a concurrent Close or open cannot change what is returned.
+                return m_curStream;
             }
-
-            // Read outside the lock, so a concurrent Close can make this return null.
-            return m_curStream;
         }
 
         /// <summary>
@@ -163,9 +162,8 @@ namespace QualaTor.File
                     return null;
                 }
                 m_curStream = SubOpenForWrite();
+                return m_curStream;
             }
-
-            return m_curStream;
         }
 
         /// <summary>
@@ -200,22 +198,34 @@ namespace QualaTor.File
 
         public void Close()
         {
-            if (!IsOpen)
-            {
-                return;
-            }
-
-            // Flushes before SubClose so buffered writes reach the store before the subclass
-            // releases it.
-            if (this.CanWrite)
-            {
-                m_curStream.Flush();
-            }
-
-            SubClose();
+            // One lock for the whole close, so two threads cannot both close the stream.
             lock (this)
             {
-                m_curStream = null;
+                if (!IsOpen)
+                {
+                    return;
+                }
+
+                // Flushes before SubClose so buffered writes reach the store before the subclass
+                // releases it; SubClose runs and the field is cleared even when either throws.
+                try
+                {
+                    if (this.CanWrite)
+                    {
+                        m_curStream.Flush();
+                    }
+                }
+                finally
+                {
+                    try
+                    {
+                        SubClose();
+                    }
+                    finally
+                    {
+                        m_curStream = null;
+                    }
+                }
             }
         }
 

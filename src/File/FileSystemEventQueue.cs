@@ -109,6 +109,11 @@ namespace QualaTor.File
                                     // The file already has a pending event, so this Modify adds
                                     // nothing.
                                     return;
+                                default:
+                                    // Other event types merge with nothing: the search goes on
+                                    // past this event, and the new one is appended.
+                                    startIdx = idx + 1;
+                                    break;
                             }
 
                         }

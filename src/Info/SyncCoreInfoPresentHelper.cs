@@ -61,20 +61,19 @@ namespace QualaTor.Info
                 {
                     return;
                 }
+
+                // A one-shot formatter is removed under its InfoType, the key it was registered
+                // under, before its first use, so only one thread runs it, a replacement registered
+                // meanwhile stays, and later info of that type is dropped.
+                if (format.DisplayOnlyOnce)
+                {
+                    m_formatters.Remove(format.InfoType);
+                }
             }
             
             // The formatter runs outside the lock, so a slow formatter does not block registration
             // or removal on other threads.
             format.FormatInfo(m_presenter, info);
-            // A one-shot formatter is removed under its InfoType after its first use. That is the
-            // key it was registered under, so later info of that type is dropped.
-            if (format.DisplayOnlyOnce)
-            {
-                lock (m_formatters)
-                {
-                    m_formatters.Remove(format.InfoType);
-                }
-            }
         }
 
         /// <summary>

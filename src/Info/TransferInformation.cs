@@ -80,7 +80,9 @@ namespace QualaTor.Info
         /// <param name="o"></param>
         public void Handle(object o)
         {
-            AddInfo(o as TransferInformation);
+            // The reports arrive on the workers' threads and Show runs on the timer's: the counters
+            // and the dictionary are taken under one lock.
+            lock (dict) { AddInfo(o as TransferInformation); }
         }
 
         void AddInfo(TransferInformation info)
@@ -116,20 +118,27 @@ namespace QualaTor.Info
 
         static void Show(object o)
         {
-            // Quiet periods publish nothing.
-            if (0 == _periodTransfered)
+            SyncInformation si;
+            lock (dict)
             {
-                return;
+                // Quiet periods publish nothing.
+                if (0 == _periodTransfered)
+                {
+                    return;
+                }
+
+                // The rate is bytes in this period divided by the period length. For example, 10485760
+                // bytes in 5 seconds gives 2097152 byte/s, shown as "2.00M".
+                si = new SyncInformation(string.Format("totalTransfer:{0}byte,transfered:{1}byte,totalSize:{2}byte,rate:{3}byte/s", Transfer(_totalTransfered), Transfer(_periodTransfered), Transfer(_totalSize), Transfer(_periodTransfered / _presentPeriod)), EventID.Display);
+
+                // Reset as the line is made, so each period's bytes are shown once and none added
+                // meanwhile are lost.
+                _periodTransfered = 0;
             }
-            
-            // The rate is bytes in this period divided by the period length. For example, 10485760
-            // bytes in 5 seconds gives 2097152 byte/s, shown as "2.00M".
-            SyncInformation si = new SyncInformation(string.Format("totalTransfer:{0}byte,transfered:{1}byte,totalSize:{2}byte,rate:{3}byte/s", Transfer(_totalTransfered), Transfer(_periodTransfered), Transfer(_totalSize), Transfer(_periodTransfered / _presentPeriod)), EventID.Display);
 
+            // Published outside the lock: the handlers' dispatch takes its own lock, under which
+            // the reports come in.
             si.Handle(null);
-
-            // Reset only after publishing, so each period's bytes are shown once.
-            _periodTransfered = 0;
         }
 
         /// <summary>

@@ -32,9 +32,10 @@ namespace QualaTor.SyncTask
         /// <param name="length">cache size, ignored</param>
         public override void Execute(byte[] cache, int offset, int length)
         {
-            // Only tasks built from a DirRenameEventArg do anything; others return silently.
+            // Only tasks built from a DirRenameEventArg, with a writable destination, do anything;
+            // others return silently.
             DirRenameEventArg arg = EventArg as DirRenameEventArg;
-            if (null == arg)
+            if (null == arg || null == DestDevice || !DestDevice.CanWrite)
                 return;
             // The original path is translated, but the new name is used as given because it has no
             // directory part.

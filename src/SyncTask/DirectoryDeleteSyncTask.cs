@@ -37,10 +37,10 @@ namespace QualaTor.SyncTask
         {
             if (string.IsNullOrEmpty(Path))
                 return;
-            if (SourceDevice == null || DestDevice == null)
+            if (SourceDevice == null || DestDevice == null || !DestDevice.CanWrite)
                 return;
-            // Marked executing only after the checks pass, so tasks missing a path or device end
-            // without changing state.
+            // Marked executing only after the checks pass, so tasks missing a path or a writable
+            // device end without changing state.
             State = SyncTaskState.Executing;
             // The source path is mapped to the matching path on the destination device before
             // deleting.

@@ -53,7 +53,7 @@ namespace QualaTor.SyncTask
                 return;
             if (SourceDevice == null)
                 return;
-            if (DestDevice == null)
+            if (DestDevice == null || !DestDevice.CanWrite)
                 return;
 
             State = SyncTaskState.Executing;

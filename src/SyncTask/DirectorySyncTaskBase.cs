@@ -24,6 +24,10 @@ namespace QualaTor.SyncTask
         public DirectorySyncTaskBase(IStorageDevice dev, FileSystemEventArg arg)
             :base(dev, arg)
         {
+            // A rename names its folder by the original path, as a move does.
+            DirRenameEventArg rename = arg as DirRenameEventArg;
+            if (null != rename)
+                m_orgPath = rename.OriginalPath;
         }
         /// <summary>
         /// Create SyncTask using dev and path

@@ -40,7 +40,8 @@ namespace QualaTor.SyncTask
             if (null == srcFile || !srcFile.Exists)
                 return;
 
-            if (DestDevice == null)
+            // A read-only destination keeps its older copy.
+            if (DestDevice == null || !DestDevice.CanWrite)
                 return;
 
             String destPath = SyncTaskUtility.PathTranslate(SourceDevice, DestDevice, srcFile.RelativePathWithName);

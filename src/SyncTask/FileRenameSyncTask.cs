@@ -24,8 +24,9 @@ namespace QualaTor.SyncTask
         {
             FileRenameEventArg arg = EventArg as FileRenameEventArg;
 
-            // Anything other than a FileRenameEventArg leaves the task without doing anything.
-            if (null == arg)
+            // Anything other than a FileRenameEventArg, or a destination that is missing or
+            // read-only, leaves the task without doing anything.
+            if (null == arg || null == this.DestDevice || !this.DestDevice.CanWrite)
             {
                 return;
             }

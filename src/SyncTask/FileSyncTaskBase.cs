@@ -17,6 +17,15 @@ namespace QualaTor.SyncTask
         /// <param name="arg"></param>
         public FileSyncTaskBase(IStorageDevice dev, FileSystemEventArg arg) : base(dev, arg)
         {
+            // As a move task does, a rename task describes the file under its new name, which the
+            // source holds. Its size stays zero: a rename copies nothing, so the single-file size
+            // limit does not decline it.
+            FileRenameEventArg rename = arg as FileRenameEventArg;
+            if (null != rename)
+            {
+                m_path = rename.OriginalPath.Substring(0, rename.OriginalPath.LastIndexOf(dev.PathSeparator) + 1) + rename.Name;
+                m_srcFile = SourceDevice.GetFile(m_path);
+            }
         }
 
         /// <summary>

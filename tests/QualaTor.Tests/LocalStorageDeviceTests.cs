@@ -76,6 +76,12 @@ namespace QualaTor.Tests
             Assert.False(a.IsActivated);
             Assert.Equal(P(root, "sub", "dm", "y.txt"), a.GetFile(P("sub", "dm", "y.txt")).FullName);
             Assert.Equal(P(root, "dr2", "x.txt"), a.GetFile(P("dr2", "x.txt")).FullName);
+
+            FileSystemEventQueue queue = new FileSystemEventQueue();
+            queue.RecordEventFileModify(a.GetFile("c.txt"));
+            Assert.True(System.Threading.Tasks.Task.Run(() => queue.RecordEvent(new FileRenameEventArg("c.txt", "d.txt") { File = a.GetFile("c.txt") }))
+                .Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(new[] { "File Modify c.txt", "File Rename c.txt d.txt" }, queue.Events.Select(Describe));
         }
 
         [Fact]
@@ -111,12 +117,17 @@ namespace QualaTor.Tests
             filtered.MakeFriends(readOnly);
             ignoring.MakeFriends(keeping);
             Write(keeping.Path, "a.txt", "kept");
+            System.IO.File.SetLastWriteTime(Write(readOnly.Path, "n.txt", "old"), DateTime.Now.AddHours(-1));
+            Write(readOnly.Path, "r.txt", "r");
+            Directory.CreateDirectory(P(readOnly.Path, "rd"));
             Assert.True(readOnly.Connect() && keeping.Connect());
-            ISyncTask create = new FileCreateSyncTask(filtered, filtered.GetFile("a.txt"));
-            ISyncTask delete = new FileDeleteSyncTask(ignoring, "a.txt");
-            SyncTaskUtility.ExecuteSyncTask(new ParamObject(create, new byte[16]));
-            SyncTaskUtility.ExecuteSyncTask(new ParamObject(delete, new byte[16]));
-            Assert.False(System.IO.File.Exists(P(readOnly.Path, "a.txt")));
+            foreach (ISyncTask task in new ISyncTask[] { new FileCreateSyncTask(filtered, filtered.GetFile("a.txt")),
+                new FileCreateSyncTask(filtered, filtered.GetFile("n.txt")), new FileDeleteSyncTask(ignoring, "a.txt"),
+                new FileRenameSyncTask(filtered, new FileRenameEventArg("r.txt", "s.txt")), new DirRenameSyncTask(filtered, new DirRenameEventArg("rd", "sd")),
+                new DirectoryMoveSyncTask(filtered, "rd", P("sub", "rd")), new DirectoryDeleteSyncTask(filtered, "rd") })
+                SyncTaskUtility.ExecuteSyncTask(new ParamObject(task, new byte[16]));
+            Assert.Equal("n.txt=old,r.txt=r,rd/", string.Join(",", Directory.GetFileSystemEntries(readOnly.Path).OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => Path.GetFileName(f) + (Directory.Exists(f) ? "/" : "=" + System.IO.File.ReadAllText(f)))));
             Assert.True(System.IO.File.Exists(P(keeping.Path, "a.txt")));
         }
 

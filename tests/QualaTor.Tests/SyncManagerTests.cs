@@ -131,6 +131,25 @@ namespace QualaTor.Tests
                 Assert.Null(a.Path);
                 Assert.Contains("f5.txt", System.IO.File.ReadAllText(P(rootA, ".qualator.patch")));
             });
+
+            bool bInUse = false;
+            WithManager(new SyncCore(), NewFolder(), NewFolder(), (mgr, a, b) =>
+            {
+                using ManualResetEventSlim stopped = new ManualResetEventSlim();
+                a.FileEventHandler = (dev, e) =>
+                {
+                    new Thread(() => { mgr.StopSynchronize(-1); stopped.Set(); }).Start();
+                    // A stop waits for the heartbeat round in progress; half a second is ample to see
+                    // one that does not.
+                    stopped.Wait(500);
+                    bInUse = a.IsConnected;
+                };
+                Write(a.Path, "f.txt", "f");
+                mgr.StartSynchronize();
+                WaitFor(() => stopped.IsSet);
+                Assert.False(a.IsConnected);
+            });
+            Assert.True(bInUse);
         }
 
         [Fact]

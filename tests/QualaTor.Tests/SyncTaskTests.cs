@@ -86,9 +86,14 @@ namespace QualaTor.Tests
                 Assert.False(System.IO.File.Exists(P(b.Path, "f.txt")));
 
                 a.Rename(P("d", "f.txt"), "h.txt");
-                Assert.Equal(SyncTaskState.Done, Run(new FileRenameSyncTask(a, new FileRenameEventArg(P("d", "f.txt"), "h.txt"))));
+                FileSyncTaskBase rename = new FileRenameSyncTask(a, new FileRenameEventArg(P("d", "f.txt"), "h.txt"));
+                Assert.Equal(P("d", "h.txt"), rename.Path);
+                Assert.Same(a.GetFile(P("d", "h.txt")), rename.SourceFile);
+                Assert.Equal(SyncTaskState.Done, Run(rename));
                 a.Rename("d", "e");
-                Assert.Equal(SyncTaskState.Done, Run(new DirRenameSyncTask(a, new DirRenameEventArg("d", "e"))));
+                ISyncTask dirRename = new DirRenameSyncTask(a, new DirRenameEventArg("d", "e"));
+                Assert.Equal("d", dirRename.Path);
+                Assert.Equal(SyncTaskState.Done, Run(dirRename));
                 a.MoveDirectory("e", P("sub", "e"));
                 Assert.Equal(SyncTaskState.Done, Run(new DirectoryMoveSyncTask(a, "e", P("sub", "e"))));
                 Assert.Equal(new[] { "g.txt", "h.txt" }, Directory.GetFiles(P(b.Path, "sub", "e")).Select(Path.GetFileName).OrderBy(s => s));
@@ -164,7 +169,7 @@ namespace QualaTor.Tests
         }
 
         [Fact]
-        public void CopyTakesEmptyFilesAndShortReadsAndReportsEachChunk()
+        public void CopyTakesEmptyFilesAndShortReadsReportsEachChunkAndDeclinesOnAFullDisk()
         {
             Recorder chunks = new Recorder(o => (TransferInformation)o);
             SyncHandleHelper.RegisterHandle(typeof(TransferInformation), chunks);
@@ -190,6 +195,14 @@ namespace QualaTor.Tests
                 Assert.Equal(new long[] { 3, 3, 3, 1 }, chunks.Seen.Cast<TransferInformation>()
                     .Where(t => t._fileId == trickle.FullName && 10 == t._totalSize).Select(t => t._transfered));
             }
+
+            using LocalStorageDevice full = NewDevice("full", "/dev");
+            using LocalStorageDevice c = NewDevice("c", NewFolder());
+            Write(c.Path, "full", "x");
+            c.MakeFriends(full);
+            Assert.True(c.Connect());
+            Assert.Equal(SyncTaskState.Declined, Run(new FileCreateSyncTask(c, c.GetFile("full"))));
+            Assert.False(full.GetFile("full").IsOpen);
         }
 
         [Fact]
