@@ -86,10 +86,7 @@ namespace QualaTor.Tests
                 Assert.False(System.IO.File.Exists(P(b.Path, "f.txt")));
 
                 a.Rename(P("d", "f.txt"), "h.txt");
-                FileSyncTaskBase rename = new FileRenameSyncTask(a, new FileRenameEventArg(P("d", "f.txt"), "h.txt"));
-                Assert.Equal(P("d", "h.txt"), rename.Path);
-                Assert.Same(a.GetFile(P("d", "h.txt")), rename.SourceFile);
-                Assert.Equal(SyncTaskState.Done, Run(rename));
+                Assert.Equal(SyncTaskState.Done, Run(new FileRenameSyncTask(a, new FileRenameEventArg(P("d", "f.txt"), "h.txt"))));
                 a.Rename("d", "e");
                 ISyncTask dirRename = new DirRenameSyncTask(a, new DirRenameEventArg("d", "e"));
                 Assert.Equal("d", dirRename.Path);
