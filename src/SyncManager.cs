@@ -213,7 +213,7 @@ namespace QualaTor
             try
             {
                 // Waits with no time limit until earlier tasks finish before generating new ones.
-                if(!m_scheduler.WaitIdle(TimeSpan.FromMilliseconds(-1)))
+                if(!m_scheduler.WaitIdle(Timeout.InfiniteTimeSpan))
                     throw new TimeoutException("out of time");
                 if (m_scheduler.StopHasRequired)
                     return;
@@ -255,7 +255,7 @@ namespace QualaTor
                         }
                     }
                     //Second step, do the task
-                    if (!m_scheduler.WaitIdle(TimeSpan.FromMilliseconds(-1)))
+                    if (!m_scheduler.WaitIdle(Timeout.InfiniteTimeSpan))
                         throw new TimeoutException("out of time");
                     if (m_scheduler.StopHasRequired)
                         return;
@@ -275,7 +275,7 @@ namespace QualaTor
 
                 }//lock
 
-                if(!m_scheduler.WaitIdle(TimeSpan.FromMilliseconds(-1)))
+                if(!m_scheduler.WaitIdle(Timeout.InfiniteTimeSpan))
                     throw new TimeoutException("out of time");
                 // Called only when the whole round finished without an exception or a stop
                 // request.

@@ -24,13 +24,13 @@ namespace QualaTor.FailTask
         {
             // 生成一个延时
             var waiter = new AutoResetEvent(false);
-            // One-shot timer: the period -1 turns off repeats. The callback runs on a pool thread,
+            // One-shot timer: an infinite period turns off repeats. The callback runs on a pool thread,
             // and the wait below keeps the timer alive until it has run.
             var timer = new Timer((o) =>
             {
                 base.HandleException();
                 waiter.Set();
-            }, null, this._miliSeconds, -1);
+            }, null, this._miliSeconds, Timeout.Infinite);
             waiter.WaitOne();
             timer.Dispose();
         }

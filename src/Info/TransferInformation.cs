@@ -49,14 +49,14 @@ namespace QualaTor.Info
         {
             // Resets the static timer to fire at once and then every _presentPeriod seconds.
             // Before this it is first due after one period.
-            timer.Change(0, (int)(TimeSpan.FromSeconds(_presentPeriod).TotalMilliseconds));
+            timer.Change(TimeSpan.Zero, TimeSpan.FromSeconds(_presentPeriod));
         }
 
         const int _presentPeriod = 5;
 
         static Dictionary<string, TransferInformation> dict = new Dictionary<string, TransferInformation>();
 
-        static Timer timer = new Timer(new TimerCallback(Show), null, TimeSpan.FromSeconds(_presentPeriod), TimeSpan.FromSeconds(_presentPeriod));
+        static Timer timer = new Timer(Show, null, TimeSpan.FromSeconds(_presentPeriod), TimeSpan.FromSeconds(_presentPeriod));
         static long _periodTransfered = 0;
         static long _totalTransfered = 0;
         static long _totalSize = 0;
