@@ -511,9 +511,7 @@ namespace QualaTor
             get
             {
                 // Any device that is activated makes the manager busy.
-                var result = m_devices.Devices.ToLookup<IStorageDevice, bool>(dev=>dev.IsActivated);
-
-                bool bDevActivity = result.Contains(true);
+                bool bDevActivity = m_devices.Devices.Any(dev => dev.IsActivated);
 
                 return (m_scheduler != null && m_scheduler.IsBusy) || bDevActivity;
             }

@@ -282,21 +282,15 @@ namespace QualaTor.File
         /// <summary>
         /// 删除指向文件的结点。
         /// </summary>
-        public IFile DeleteFile(FileNode fn)
+        public IFile DeleteFile(FileNode fileNode)
         {
-            var fileNode = fn as FileNode;
             // A null node throws here, and a parentless node throws with a message.
             if (fileNode.Parent == null || fileNode.Parent.IsFile)
             {
                 throw new Exception(string.Format("\"{0}\" does not point at a file", fileNode.Name));
             }
-            DirectoryNode d = fileNode.Parent;
-            if (d == null)
-            {
-                throw new Exception(string.Format("\"{0}\" does not point at a file", fileNode.Name));
-            }
             IFile res = fileNode.FileObject;
-            d.RemoveSubNode(fileNode);
+            fileNode.Parent.RemoveSubNode(fileNode);
             return res;
         }
 
@@ -312,9 +306,8 @@ namespace QualaTor.File
         /// <summary>
         /// 删除指向目录的结点。
         /// </summary>
-        public void DeleteDirectory(DirectoryNode dn)
+        public void DeleteDirectory(DirectoryNode directoryNode)
         {
-            var directoryNode = dn as DirectoryNode;
             if (directoryNode == null || m_root == null)
             {
                 return;
@@ -329,12 +322,7 @@ namespace QualaTor.File
                 }
                 return;
             }
-            DirectoryNode p = directoryNode.Parent;
-            if (p == null)
-            {
-                return;
-            }
-            p.RemoveSubNode(directoryNode);
+            directoryNode.Parent.RemoveSubNode(directoryNode);
         }
 
         /// <summary>
