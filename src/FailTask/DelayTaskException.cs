@@ -9,14 +9,14 @@ namespace QualaTor.FailTask
     /// </summary>
     public class DelayTaskException : FailTaskException
     {
-        private int _miliSeconds;
+        private int _milliSeconds;
         /// <param name="milliSeconds">毫秒</param>
         public DelayTaskException(int milliSeconds, ISyncTask task, string message) : base(task, message)
         {
             // A zero or negative delay keeps the default of 0, so the timer fires at once.
             if (milliSeconds > 0)
             {
-                this._miliSeconds = milliSeconds;
+                this._milliSeconds = milliSeconds;
             }
         }
 
@@ -30,7 +30,7 @@ namespace QualaTor.FailTask
             {
                 base.HandleException();
                 waiter.Set();
-            }, null, this._miliSeconds, Timeout.Infinite);
+            }, null, this._milliSeconds, Timeout.Infinite);
             waiter.WaitOne();
             timer.Dispose();
         }

@@ -35,10 +35,10 @@ namespace QualaTor.Info
                 // usable paths than slots, the trailing slots stay null.
                 if (null != task)
                 {
-                    string taksPath = task.Path;
-                    if (!string.IsNullOrEmpty(taksPath))
+                    string taskPath = task.Path;
+                    if (!string.IsNullOrEmpty(taskPath))
                     {
-                        m_failPath[index] = taksPath;
+                        m_failPath[index] = taskPath;
                         ++index;
                         if (index >= m_failPath.Length)
                         {

@@ -14,11 +14,11 @@ namespace QualaTor.Info
         public long _transfered;
         public bool _isDownload;
 
-        public TransferInformation(string fileId, long totalSize, long transferd, bool isDownload)
+        public TransferInformation(string fileId, long totalSize, long transfered, bool isDownload)
         {
             this._fileId = fileId;
             this._totalSize = totalSize;
-            this._transfered = transferd;
+            this._transfered = transfered;
             this._isDownload = isDownload;
 
             // Every instance registers the formatter singleton. RegisterHandle ignores duplicates,

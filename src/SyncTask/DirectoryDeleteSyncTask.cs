@@ -33,7 +33,7 @@ namespace QualaTor.SyncTask
         /// </summary>
         /// <param name="cache">cache memory, ignored</param>
         /// <param name="length">cache size, ignored</param>
-        public override void Execute(byte[] cache, int offset, int lenght)
+        public override void Execute(byte[] cache, int offset, int length)
         {
             if (string.IsNullOrEmpty(Path))
                 return;

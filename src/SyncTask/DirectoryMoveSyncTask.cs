@@ -47,7 +47,7 @@ namespace QualaTor.SyncTask
         /// </summary>
         /// <param name="cache">cache memory, ignored</param>
         /// <param name="length">cache size, ignored</param>
-        public override void Execute(Byte[] cache, int offset, int lenght)
+        public override void Execute(Byte[] cache, int offset, int length)
         {
             if (string.IsNullOrEmpty(Path) || string.IsNullOrEmpty(DestinationPath))
                 return;

@@ -186,23 +186,23 @@ namespace QualaTor.SyncTask
         /// <summary>
         /// translate split char of original path to dest path
         /// </summary>
-        /// <param name="pathFrom">source device</param>
-        /// <param name="pathTo">dest device</param>
+        /// <param name="srcDevice">source device</param>
+        /// <param name="destDevice">dest device</param>
         /// <param name="path">path to translate</param>
         /// <returns>translated path</returns>
-        public static string PathTranslate(IStorageDevice pathFrom, IStorageDevice pathTo, string path)
+        public static string PathTranslate(IStorageDevice srcDevice, IStorageDevice destDevice, string path)
         {
             // Null devices and a null or empty path return the input unchanged.
-            if (null == pathFrom || null == pathTo || string.IsNullOrEmpty(path))
+            if (null == srcDevice || null == destDevice || string.IsNullOrEmpty(path))
             {
                 return path;
             }
 
-            if (pathFrom.PathSeparator != pathTo.PathSeparator)
+            if (srcDevice.PathSeparator != destDevice.PathSeparator)
             {
                 // For example, "a\b\c" from a device using '\' to one using '/' becomes "a/b/c".
                 // No other part of the path changes.
-                return path.Replace(pathFrom.PathSeparator, pathTo.PathSeparator);
+                return path.Replace(srcDevice.PathSeparator, destDevice.PathSeparator);
             }
 
             return path;
