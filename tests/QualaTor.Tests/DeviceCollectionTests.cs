@@ -10,7 +10,7 @@ using static QualaTor.Tests.TestUtil;
 namespace QualaTor.Tests
 {
     /// <summary>
-    /// Job 3: the device registry, then its keys.
+    /// The device registry, then its keys.
     /// </summary>
     public class DeviceCollectionTests
     {

@@ -6,7 +6,7 @@ using QualaTor.File;
 namespace QualaTor.Tests
 {
     /// <summary>
-    /// Job 8: the file tree and its nodes.
+    /// The file tree and its nodes.
     /// </summary>
     public class FileTreeTests
     {

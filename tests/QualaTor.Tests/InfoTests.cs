@@ -7,7 +7,7 @@ using QualaTor.Info;
 namespace QualaTor.Tests
 {
     /// <summary>
-    /// Job 9: the information channel.
+    /// The information channel.
     /// </summary>
     public class InfoTests
     {

@@ -12,7 +12,8 @@ using static QualaTor.Tests.TestUtil;
 namespace QualaTor.Tests
 {
     /// <summary>
-    /// Jobs 4, 5 and 10 on LocalStorageDevice, then its rules.
+    /// Pairing and paths, change recording, and filters and permissions on LocalStorageDevice, then
+    /// its rules.
     /// </summary>
     public class LocalStorageDeviceTests
     {

@@ -12,8 +12,8 @@ using static QualaTor.Tests.TestUtil;
 namespace QualaTor.Tests
 {
     /// <summary>
-    /// Jobs 1, 2, 7 and 11: SyncManager with SyncCore and two paired LocalStorageDevices, then
-    /// SyncCore's rules.
+    /// SyncManager with SyncCore and two paired LocalStorageDevices: a whole sync, start and stop,
+    /// retries and the patch across a restart, then SyncCore's rules.
     /// </summary>
     [Collection("Sync")]
     public class SyncManagerTests

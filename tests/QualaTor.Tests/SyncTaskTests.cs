@@ -16,7 +16,7 @@ using static QualaTor.Tests.TestUtil;
 namespace QualaTor.Tests
 {
     /// <summary>
-    /// Jobs 6 and 7: sync tasks run through SyncTaskUtility.ExecuteSyncTask between two paired
+    /// Sync tasks and their failures, run through SyncTaskUtility.ExecuteSyncTask between two paired
     /// devices, then the copy, the endings and the transfer counts.
     /// </summary>
     [Collection("Sync")]
