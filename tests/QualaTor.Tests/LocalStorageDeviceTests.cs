@@ -127,8 +127,7 @@ namespace QualaTor.Tests
                 new FileRenameSyncTask(filtered, new FileRenameEventArg("r.txt", "s.txt")), new DirRenameSyncTask(filtered, new DirRenameEventArg("rd", "sd")),
                 new DirectoryMoveSyncTask(filtered, "rd", P("sub", "rd")), new DirectoryDeleteSyncTask(filtered, "rd") })
                 SyncTaskUtility.ExecuteSyncTask(new ParamObject(task, new byte[16]));
-            Assert.Equal("n.txt=old,r.txt=r,rd/", string.Join(",", Directory.GetFileSystemEntries(readOnly.Path).OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => Path.GetFileName(f) + (Directory.Exists(f) ? "/" : "=" + System.IO.File.ReadAllText(f)))));
+            Assert.Equal("n.txt=old,r.txt=r,rd/", Snapshot(readOnly.Path));
             Assert.True(System.IO.File.Exists(P(keeping.Path, "a.txt")));
         }
 

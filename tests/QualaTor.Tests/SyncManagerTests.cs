@@ -19,16 +19,6 @@ namespace QualaTor.Tests
     public class SyncManagerTests
     {
         /// <summary>
-        /// Every file and folder below root, with the files' text, in one line each.
-        /// </summary>
-        static string Snapshot(string root)
-        {
-            return string.Join(",", Directory.GetFileSystemEntries(root, "*", SearchOption.AllDirectories)
-                .Where(p => ".qualator.patch" != Path.GetFileName(p)).OrderBy(p => p, StringComparer.Ordinal)
-                .Select(p => Path.GetRelativePath(root, p) + (System.IO.File.Exists(p) ? "=" + System.IO.File.ReadAllText(p) : "/")));
-        }
-
-        /// <summary>
         /// Runs the test with a new SyncManager over the scheduler and two paired devices on the
         /// folders, the first added first; releases all afterwards.
         /// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -12,7 +13,7 @@ using QualaTor.SyncTask;
 namespace QualaTor.Tests
 {
     /// <summary>
-    /// Temp folders, devices on them, and polling with a deadline.
+    /// Temp folders, devices on them, their listings, and polling with a deadline.
     /// </summary>
     static class TestUtil
     {
@@ -31,6 +32,16 @@ namespace QualaTor.Tests
                 FileDeleteEventArg d when null == d.File => d.Path,
                 _ => e.File.RelativePathWithName,
             };
+        }
+
+        /// <summary>
+        /// Every file and folder below root, with the files' text, in one line each.
+        /// </summary>
+        public static string Snapshot(string root)
+        {
+            return string.Join(",", Directory.GetFileSystemEntries(root, "*", SearchOption.AllDirectories)
+                .Where(p => ".qualator.patch" != Path.GetFileName(p)).OrderBy(p => p, StringComparer.Ordinal)
+                .Select(p => Path.GetRelativePath(root, p) + (System.IO.File.Exists(p) ? "=" + System.IO.File.ReadAllText(p) : "/")));
         }
 
         /// <summary>
